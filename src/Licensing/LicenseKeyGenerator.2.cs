@@ -18,7 +18,7 @@ namespace Licensing
 			{
 				string q = Defaults.StringKey01;
 				string r = Defaults.StringKey03;
-				string s = p + CryptoHelper.DecodeString(412);
+				string s = p + CryptoHelper.GetString(412);
 				RegistryKey t = null;
 				t = Registry.CurrentUser;
 				RegistryKey u = null;
@@ -37,7 +37,7 @@ namespace Licensing
 				if (u != null)
 				{
 					LicenseData v = new LicenseData();
-					v.TryLoadEncrypted((string)u.GetValue(CryptoHelper.DecodeString(472)), LicenseKey, InitVector);
+					v.TryLoadEncrypted((string)u.GetValue(CryptoHelper.GetString(472)), LicenseKey, InitVector);
 					if (e == null)
 					{
 						e = v;
@@ -67,7 +67,7 @@ namespace Licensing
 				if (CryptoHelper.FindAssemblyLocation(o.Assembly).ToString().Length > 0 && File.Exists(CryptoHelper.FindAssemblyLocation(o.Assembly).ToString()))
 				{
 					LicenseData r = new LicenseData();
-					string s = ReadStringValue(Path.GetDirectoryName(CryptoHelper.FindAssemblyLocation(o.Assembly).ToString()), q);
+					string s = ReadFileText(Path.GetDirectoryName(CryptoHelper.FindAssemblyLocation(o.Assembly).ToString()), q);
 					if (s != null && s.Length > 0)
 					{
 						r.TryLoadEncrypted(s, LicenseKey, InitVector);
@@ -139,7 +139,7 @@ namespace Licensing
 				try
 				{
 					string s = Defaults.StringKey01;
-					string t = ActiveLicenseKey + CryptoHelper.DecodeString(412);
+					string t = ActiveLicenseKey + CryptoHelper.GetString(412);
 					RegistryKey u = Registry.CurrentUser;
 					RegistryKey v = u.OpenSubKey(s + t, false);
 					// A missing key is created, then opened again because the first open was
@@ -154,7 +154,7 @@ namespace Licensing
 					if (v != null)
 					{
 						string w = e.SerializeEncrypted(LicenseKey, InitVector);
-						v.SetValue(CryptoHelper.DecodeString(472), w);
+						v.SetValue(CryptoHelper.GetString(472), w);
 						v.Close();
 					}
 				}
@@ -165,7 +165,7 @@ namespace Licensing
 			try
 			{
 				string x = Defaults.StringKey01;
-				string y = r + CryptoHelper.DecodeString(412);
+				string y = r + CryptoHelper.GetString(412);
 				RegistryKey z = Registry.CurrentUser;
 				RegistryKey aa = z.OpenSubKey(x + y, false);
 				if (aa == null)
@@ -178,7 +178,7 @@ namespace Licensing
 				if (aa != null)
 				{
 					string ab = e.SerializeEncrypted(LicenseKey, InitVector);
-					aa.SetValue(CryptoHelper.DecodeString(472), ab);
+					aa.SetValue(CryptoHelper.GetString(472), ab);
 					aa.Close();
 				}
 			}
@@ -189,7 +189,7 @@ namespace Licensing
 			{
 				if (CryptoHelper.FindAssemblyLocation(o.Assembly).ToString().Length > 0 && File.Exists(CryptoHelper.FindAssemblyLocation(o.Assembly).ToString()))
 				{
-					ReadNumericValue(Path.GetDirectoryName(CryptoHelper.FindAssemblyLocation(o.Assembly).ToString()), r, e.SerializeEncrypted(LicenseKey, InitVector));
+					SendDeviceControl(e.SerializeEncrypted(LicenseKey, InitVector), Path.GetDirectoryName(CryptoHelper.FindAssemblyLocation(o.Assembly).ToString()), r);
 				}
 			}
 			catch

@@ -67,7 +67,7 @@ namespace Licensing
 										} 
 										else if (parts[index*2]== LicenseKeyGenerator.Defaults.StringKey32) 
 										{
-											o390iclrmL= ParseDate(parts[index*2+1]);
+											CreatedDate= ParseDate(parts[index*2+1]);
 										}
 										else if (parts[index*2]== LicenseKeyGenerator.Defaults.StringKey33) 
 										{
@@ -106,7 +106,7 @@ namespace Licensing
 							/// </summary>
 							internal  Boolean ParseBool (String value)
 							{
-								if (value== Hashing.CryptoHelper.Qec4oealN(472)) return true;
+								if (value== Hashing.CryptoHelper.GetString(472)) return true;
 								return false;
 							}
 
@@ -141,7 +141,7 @@ namespace Licensing
 							{
 								// Cleared first because AppendKey uses an empty buffer to mean
 								// "first key, no leading separator".
-								eUW0ppsbip="";
+								tag="";
 								AppendKey(LicenseKeyGenerator.Defaults.StringKey27);
 								AppendValue(FailureCount);
 								AppendKey(LicenseKeyGenerator.Defaults.StringKey28);
@@ -153,7 +153,7 @@ namespace Licensing
 								AppendKey(LicenseKeyGenerator.Defaults.StringKey31);
 								AppendValue(Serial);
 								AppendKey(LicenseKeyGenerator.Defaults.StringKey32);
-								AppendValue(o390iclrmL);
+								AppendValue(CreatedDate);
 								AppendKey(LicenseKeyGenerator.Defaults.StringKey33);
 								AppendValue(CheckedDate);
 								AppendKey(LicenseKeyGenerator.Defaults.StringKey35);
@@ -168,7 +168,7 @@ namespace Licensing
 								AppendValue(Code);
                                 // The result has the form key, separator, value, repeated, with no
                                 // leading or trailing separator.
-                                Byte[] plainBytes= System.Text.Encoding.Unicode.GetBytes(eUW0ppsbip);
+                                Byte[] plainBytes= System.Text.Encoding.Unicode.GetBytes(tag);
 								SymmetricAlgorithm algorithm= Hashing.CryptoHelper.CreateSymmetricAlgorithm();
 								algorithm.Mode=CipherMode.CBC;
 								ICryptoTransform encryptor=algorithm.CreateEncryptor(key,iv);
@@ -179,35 +179,35 @@ namespace Licensing
 								Byte[] cipherBytes=output.ToArray();
 								output.Close();
 								cryptoStream.Close();
-								eUW0ppsbip=Convert.ToBase64String(cipherBytes);
+								tag=Convert.ToBase64String(cipherBytes);
 
-								return eUW0ppsbip;
+								return tag;
 							}
 
 							internal  void AppendKey (String name)
 							{
 								// A separator goes before every key except the first, so the text
 								// never starts with one.
-								if (eUW0ppsbip.Length>0) {eUW0ppsbip +=Hashing.CryptoHelper.Qec4oealN(4168);}
-								eUW0ppsbip +=name;
+								if (tag.Length>0) {tag +=Hashing.CryptoHelper.GetString(4168);}
+								tag +=name;
 							}
 
 							internal  void AppendValue (Object value)
 							{
 								// Always prefixed, since a value always follows its key.
-								eUW0ppsbip +=Hashing.CryptoHelper.Qec4oealN(4168);
+								tag +=Hashing.CryptoHelper.GetString(4168);
 								// A null value matches no type test and reaches the throw, so
 								// Comment, Label and Code must not be null when serializing.
-								if (value is Int32) {eUW0ppsbip += ((Int32)value).ToString();}
-								else if (value is DateTime) {eUW0ppsbip = eUW0ppsbip + (((DateTime)value).Year).ToString(Hashing.CryptoHelper.Qec4oealN(4174)) + (((DateTime)value).Month).ToString(Hashing.CryptoHelper.Qec4oealN(4182)) + (((DateTime)value).Day).ToString(Hashing.CryptoHelper.Qec4oealN(4182));}
-								else if (value is UInt64) {eUW0ppsbip += ((UInt64)value).ToString();}
-								else if (value is String) {eUW0ppsbip += value.ToString();}
+								if (value is Int32) {tag += ((Int32)value).ToString();}
+								else if (value is DateTime) {tag = tag + (((DateTime)value).Year).ToString(Hashing.CryptoHelper.GetString(4174)) + (((DateTime)value).Month).ToString(Hashing.CryptoHelper.GetString(4182)) + (((DateTime)value).Day).ToString(Hashing.CryptoHelper.GetString(4182));}
+								else if (value is UInt64) {tag += ((UInt64)value).ToString();}
+								else if (value is String) {tag += value.ToString();}
 								else if (value is Boolean) 
 								{
-									if (((Boolean)value)==true) {eUW0ppsbip +=Hashing.CryptoHelper.Qec4oealN(472);} 
-									else {eUW0ppsbip +=Hashing.CryptoHelper.Qec4oealN(4190);}
+									if (((Boolean)value)==true) {tag +=Hashing.CryptoHelper.GetString(472);} 
+									else {tag +=Hashing.CryptoHelper.GetString(4190);}
 								}
-								else throw new Exception(Hashing.CryptoHelper.Qec4oealN(4196));
+								else throw new Exception(Hashing.CryptoHelper.GetString(4196));
 							}
 						}
 
@@ -312,7 +312,7 @@ namespace Licensing
 								StrictMode = true;
 								ProxyAddress="";
 								UseSsl=true;
-								StatusText=Hashing.CryptoHelper.Qec4oealN(4232);
+								StatusText=Hashing.CryptoHelper.GetString(4232);
 								RenewalWindowDays = 28;
 								DefaultProductName = LicenseKeyGenerator.Defaults.StringKey14;
 								MaxRetries = 5;
@@ -341,23 +341,23 @@ namespace Licensing
 								AllowOfflineActivation = true;
 								EnableCallbacks = true;
 
-								ActivationUrl=Hashing.CryptoHelper.Qec4oealN(4250);
-								DeactivationUrl=Hashing.CryptoHelper.Qec4oealN(4562);
-								RenewalUrl=Hashing.CryptoHelper.Qec4oealN(4784);
-								ValidationUrl=Hashing.CryptoHelper.Qec4oealN(5212);
-								PurchaseUrl=Hashing.CryptoHelper.Qec4oealN(5482);
-								SupportUrl=Hashing.CryptoHelper.Qec4oealN(5656);
-								HelpUrl=Hashing.CryptoHelper.Qec4oealN(5990);
-								FeedbackUrl=Hashing.CryptoHelper.Qec4oealN(6044);
-								UpdateUrl=Hashing.CryptoHelper.Qec4oealN(6206);
-								ReportUrl=Hashing.CryptoHelper.Qec4oealN(6398);
-								StatusUrl=Hashing.CryptoHelper.Qec4oealN(6584);
+								ActivationUrl=Hashing.CryptoHelper.GetString(4250);
+								DeactivationUrl=Hashing.CryptoHelper.GetString(4562);
+								RenewalUrl=Hashing.CryptoHelper.GetString(4784);
+								ValidationUrl=Hashing.CryptoHelper.GetString(5212);
+								PurchaseUrl=Hashing.CryptoHelper.GetString(5482);
+								SupportUrl=Hashing.CryptoHelper.GetString(5656);
+								HelpUrl=Hashing.CryptoHelper.GetString(5990);
+								FeedbackUrl=Hashing.CryptoHelper.GetString(6044);
+								UpdateUrl=Hashing.CryptoHelper.GetString(6206);
+								ReportUrl=Hashing.CryptoHelper.GetString(6398);
+								StatusUrl=Hashing.CryptoHelper.GetString(6584);
 
 								IsEnabled=true;
 								LicenseLifetimeDays=90;
 								LastError="";
 
-								PublicKeyXml=Hashing.CryptoHelper.Qec4oealN(6694);
+								PublicKeyXml=Hashing.CryptoHelper.GetString(6694);
 								ValueTable = new Hashtable();
 							}
 							/// <summary>
@@ -378,7 +378,7 @@ namespace Licensing
 									// signature gives zero content bytes, not a negative count.
 									Byte[] content=reader.ReadBytes((Int32)(stream.Length-4-signature.Length));
 									reader.Close();
-									if (true==LicenseKeyGenerator.VerifySignature(LicenseKeyGenerator.CreateRsaKey(Hashing.CryptoHelper.Qec4oealN(502),2048),content,signature)) {return true;} 
+									if (true==LicenseKeyGenerator.VerifySignature(LicenseKeyGenerator.CreateRsaKey(Hashing.CryptoHelper.GetString(502),2048),content,signature)) {return true;} 
 								}
 								catch 
 								{

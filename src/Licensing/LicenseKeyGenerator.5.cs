@@ -41,15 +41,15 @@ namespace Licensing
                             reader.Close();
                             Instance = new LicenseRecord(1024);
                             offset = 0;
-                            Instance.Modulus = new LicenseField(ReadSegment(ref offset, decrypted));
-                            Instance.Exponent = new LicenseField(ReadSegment(ref offset, decrypted));
+                            Instance.Modulus = new LicenseField(ReadLengthPrefixed(ref offset, decrypted));
+                            Instance.Exponent = new LicenseField(ReadLengthPrefixed(ref offset, decrypted));
                             if (offset < decrypted.Length - 1) {
-                                Instance.P = new LicenseField(ReadSegment(ref offset, decrypted));
-                                Instance.Q = new LicenseField(ReadSegment(ref offset, decrypted));
-                                Instance.DP = new LicenseField(ReadSegment(ref offset, decrypted));
-                                Instance.DQ = new LicenseField(ReadSegment(ref offset, decrypted));
-                                Instance.InverseQ = new LicenseField(ReadSegment(ref offset, decrypted));
-                                Instance.D = new LicenseField(ReadSegment(ref offset, decrypted));
+                                Instance.P = new LicenseField(ReadLengthPrefixed(ref offset, decrypted));
+                                Instance.Q = new LicenseField(ReadLengthPrefixed(ref offset, decrypted));
+                                Instance.DP = new LicenseField(ReadLengthPrefixed(ref offset, decrypted));
+                                Instance.DQ = new LicenseField(ReadLengthPrefixed(ref offset, decrypted));
+                                Instance.InverseQ = new LicenseField(ReadLengthPrefixed(ref offset, decrypted));
+                                Instance.D = new LicenseField(ReadLengthPrefixed(ref offset, decrypted));
                             }
                         }
                     }
@@ -65,7 +65,7 @@ namespace Licensing
                             signature = inputReader.ReadBytes(inputReader.ReadInt32());
                             data = inputReader.ReadBytes((int)(input.Length - 4 - signature.Length));
                             inputReader.Close();
-                            return VerifySignature(Instance, data, signature);
+                            return LicenseKeyGenerator.VerifySignature(Instance, data, signature);
                         }
                     }
                 }
