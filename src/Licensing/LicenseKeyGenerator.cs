@@ -239,17 +239,17 @@ namespace Licensing
         {
             LicenseContext context = LicenseManager.CurrentContext;
             string directory = LicenseKeyGenerator.GetLicenseDirectory(context);
-            return String.Format(Hashing.CryptoHelper.DecryptString(182), directory, typeof(LicenseKeyGenerator).Assembly.GetName().Name + Hashing.CryptoHelper.DecryptString(208) + fileName);
+            return String.Format(Hashing.CryptoHelper.GetString(182), directory, typeof(LicenseKeyGenerator).Assembly.GetName().Name + Hashing.CryptoHelper.GetString(208) + fileName);
         }
         internal static string FormatLicenseWarning(string fileName)
         {
             LicenseContext context = LicenseManager.CurrentContext;
             string directory = LicenseKeyGenerator.GetLicenseDirectory(context);
-            return String.Format(Hashing.CryptoHelper.DecryptString(214), directory, typeof(LicenseKeyGenerator).Assembly.GetName().Name + Hashing.CryptoHelper.DecryptString(208) + fileName);
+            return String.Format(Hashing.CryptoHelper.GetString(214), directory, typeof(LicenseKeyGenerator).Assembly.GetName().Name + Hashing.CryptoHelper.GetString(208) + fileName);
         }
         internal static string FormatTempPathMessage(string fileName)
         {
-            return String.Format(Hashing.CryptoHelper.DecryptString(182), Path.GetTempPath(), typeof(LicenseKeyGenerator).Assembly.GetName().Name + Hashing.CryptoHelper.DecryptString(208) + fileName);
+            return String.Format(Hashing.CryptoHelper.GetString(182), Path.GetTempPath(), typeof(LicenseKeyGenerator).Assembly.GetName().Name + Hashing.CryptoHelper.GetString(208) + fileName);
         }
         internal static string ComputeHexHash(string text)
         {
@@ -259,7 +259,128 @@ namespace Licensing
             }
             Byte[] data = Encoding.Default.GetBytes(text);
             Byte[] hash = Hashing.CryptoHelper.ComputeHash2(data);
-            return BitConverter.ToString(hash).Replace(Hashing.CryptoHelper.DecryptString(242), "");
+            return BitConverter.ToString(hash).Replace(Hashing.CryptoHelper.GetString(242), "");
+        }
+        internal static string GetLicenseDirectory(LicenseContext context)
+        {
+            return AppDomain.CurrentDomain.BaseDirectory;
+        }
+        private License CheckLicense(LicenseContext context, Type type, object instance, bool allowExceptions, bool useActiveKey, bool reserved1, bool reserved2, string registryKey, string fileName, LicenseData data, bool reserved3, bool reserved4, bool reserved5)
+        {
+            string name = registryKey.Length > 0 ? registryKey : LastLicenseKey;
+            if (data == null)
+            {
+                LoadFromRegistry(ref data, null, name);
+                LoadFromAssemblyDirectory(ref data, type, name);
+                LoadAll(ref data, null, useActiveKey);
+                if (data == null)
+                {
+                    data = new LicenseData();
+                }
+            }
+            string path = Path.Combine(GetLicenseDirectory(context), typeof(LicenseKeyGenerator).Assembly.GetName().Name + Hashing.CryptoHelper.GetString(208) + fileName);
+            bool exists = File.Exists(path);
+            bool valid = false;
+            try
+            {
+                if (exists)
+                {
+                    byte[] bytes = ReadAllBytes(path);
+                    valid = LicenseState.Validate(bytes) || new LicenseState().VerifySignature(bytes);
+                }
+            }
+            catch
+            {
+            }
+            data.CheckedDate = DateTime.Today;
+            data.Code = ComputeHexHash(GetCpuId() + GetBaseboardId() + GetMacAddress() + GetBiosId() + GetChassisSerial() + GetDiskSerialNumber() + GetDiskSerialFromMap() + GetPnpDeviceId());
+            if (!valid)
+            {
+                data.FailureCount++;
+            }
+            Save(ref data, type, useActiveKey, name);
+            HasLicense = valid;
+            if (valid)
+            {
+                return new RuntimeLicense(this, data.Code);
+            }
+            LicenseMessage = exists ? FormatLicenseWarning(fileName) : FormatLicenseError(fileName);
+            return null;
+        }
+        internal static LicenseRecord CreateRsaKey(string xml, int bits)
+        {
+            using (RSACryptoServiceProvider rsa = new RSACryptoServiceProvider(bits))
+            {
+                rsa.FromXmlString(xml);
+                RSAParameters parameters = rsa.ExportParameters(false);
+                LicenseRecord record = new LicenseRecord(bits);
+                record.Modulus = new LicenseField(parameters.Modulus);
+                record.Exponent = new LicenseField(parameters.Exponent);
+                return record;
+            }
+        }
+
+        internal class RuntimeLicense : License
+        {
+            private string key;
+
+            internal RuntimeLicense(LicenseKeyGenerator provider, string key)
+            {
+                this.key = key;
+            }
+            public override string LicenseKey
+            {
+                get { return key; }
+            }
+            public override void Dispose()
+            {
+            }
+        }
+
+        internal class LicenseField
+        {
+            internal byte[] Value;
+
+            internal LicenseField(byte[] bigEndian)
+            {
+                Value = bigEndian;
+            }
+        }
+
+        internal class LicenseRecord
+        {
+            internal LicenseField Modulus, Exponent, P, Q, DP, DQ, InverseQ, D;
+            private int keySize;
+
+            internal LicenseRecord(int keySize)
+            {
+                this.keySize = keySize;
+            }
+            internal bool Verify(byte[] data, byte[] signature)
+            {
+                using (RSACryptoServiceProvider rsa = new RSACryptoServiceProvider(keySize))
+                {
+                    RSAParameters parameters = new RSAParameters();
+                    parameters.Modulus = Modulus.Value;
+                    parameters.Exponent = Exponent.Value;
+                    rsa.ImportParameters(parameters);
+                    return rsa.VerifyData(data, SHA1.Create(), signature);
+                }
+            }
+        }
+
+        [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Ansi)]
+        internal struct NativeRecord
+        {
+            internal IntPtr Next;
+            internal uint ComboIndex;
+            [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 260)]
+            internal string AdapterName;
+            [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 132)]
+            internal string Description;
+            internal uint Attributes;
+            [MarshalAs(UnmanagedType.ByValArray, SizeConst = 8)]
+            internal byte[] Hash;
         }
 
     }

@@ -26,7 +26,7 @@ namespace FloatingLicense.WPF
 		[GeneratedCode("PresentationBuildTasks", "4.0.0.0")]
 		public static void Main()
 		{
-			LicenseManager.Validate(Type.GetTypeFromHandle(MetadataAccess.HandleResolver.GetTypeHandle(33554434)));
+			LicenseManager.Validate(Type.GetTypeFromHandle(MetadataAccess.HandleResolver.GetTypeHandle(33554443)));
 			App app = new App();
 			app.SetStartupUri();
 			app.Run();
@@ -39,7 +39,7 @@ namespace FloatingLicense.WPF
 
 		static App()
 		{
-			LicenseManager.Validate(Type.GetTypeFromHandle(MetadataAccess.HandleResolver.GetTypeHandle(33554434)));
+			LicenseManager.Validate(Type.GetTypeFromHandle(MetadataAccess.HandleResolver.GetTypeHandle(33554443)));
 		}
 	}
 }
@@ -84,7 +84,7 @@ namespace FloatingLicense.WPF.Properties
 			{
 				if (resourceMan == null)
 				{
-					ResourceManager resourceManager = new ResourceManager("FloatingLicense.WPF.Properties.Resources", Type.GetTypeFromHandle(MetadataAccess.HandleResolver.GetTypeHandle(33554436)).Assembly);
+					ResourceManager resourceManager = new ResourceManager("FloatingLicense.WPF.Properties.Resources", Type.GetTypeFromHandle(MetadataAccess.HandleResolver.GetTypeHandle(33554444)).Assembly);
 					resourceMan = resourceManager;
 				}
 				return resourceMan;
