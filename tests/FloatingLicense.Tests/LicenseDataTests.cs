@@ -20,13 +20,6 @@ namespace FloatingLicense.Tests
             }
         }
 
-        private static LicenseKeyGenerator.LicenseData Load(string text)
-        {
-            LicenseKeyGenerator.LicenseData data = new LicenseKeyGenerator.LicenseData();
-            Assert.True(data.TryLoadEncrypted(Encrypt(text), LicenseKeyGenerator.LicenseKey, LicenseKeyGenerator.InitVector));
-            return data;
-        }
-
         [Fact]
         public void RecordDecryptsWithItsKeyOnly()
         {
@@ -43,7 +36,9 @@ namespace FloatingLicense.Tests
         [Fact]
         public void FieldsAreReadByKey()
         {
-            LicenseKeyGenerator.LicenseData data = Load(LicenseKeyGenerator.Defaults.StringKey32 + "|20200102|" + LicenseKeyGenerator.Defaults.StringKey27 + "|3|" + LicenseKeyGenerator.Defaults.StringKey36 + "|" + Hashing.CryptoHelper.GetString(4190));
+            string text = LicenseKeyGenerator.Defaults.StringKey32 + "|20200102|" + LicenseKeyGenerator.Defaults.StringKey27 + "|3|" + LicenseKeyGenerator.Defaults.StringKey36 + "|" + Hashing.CryptoHelper.GetString(4190);
+            LicenseKeyGenerator.LicenseData data = new LicenseKeyGenerator.LicenseData();
+            Assert.True(data.TryLoadEncrypted(Encrypt(text), LicenseKeyGenerator.LicenseKey, LicenseKeyGenerator.InitVector));
             Assert.Equal(new DateTime(2020, 1, 2), data.CreatedDate);
             Assert.Equal(3, data.FailureCount);
             Assert.False(data.IsTrial);
