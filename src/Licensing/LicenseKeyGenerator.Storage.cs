@@ -9,45 +9,44 @@ namespace Licensing
 	internal partial class LicenseKeyGenerator : LicenseProvider
 	{
 		/// <summary>
-		/// When o is null, the StringKey03 path is read only if no key exists under StringKey01.
-		/// Any failure leaves e as it was.
+		/// When registryPath is null, the StringKey03 path is read only if no key exists under
+		/// StringKey01. Any failure leaves data as it was.
 		/// </summary>
-		internal static void LoadFromRegistry(ref LicenseData e, string o, string p)
+		internal static void LoadFromRegistry(ref LicenseData data, string registryPath, string keyName)
 		{
 			try
 			{
-				string q = Defaults.StringKey01;
-				string r = Defaults.StringKey03;
-				string s = p + CryptoHelper.GetString(412);
-				RegistryKey t = null;
-				t = Registry.CurrentUser;
-				RegistryKey u = null;
-				if (o == null)
+				string mainPath = Defaults.StringKey01;
+				string fallbackPath = Defaults.StringKey03;
+				string subKey = keyName + CryptoHelper.GetString(412);
+				RegistryKey root = Registry.CurrentUser;
+				RegistryKey key = null;
+				if (registryPath == null)
 				{
-					u = t.OpenSubKey(q + s, false);
-					if (u == null)
+					key = root.OpenSubKey(mainPath + subKey, false);
+					if (key == null)
 					{
-						u = t.OpenSubKey(r + s, false);
+						key = root.OpenSubKey(fallbackPath + subKey, false);
 					}
 				}
 				else
 				{
-					u = t.OpenSubKey(o + s, false);
+					key = root.OpenSubKey(registryPath + subKey, false);
 				}
-				if (u != null)
+				if (key != null)
 				{
-					LicenseData v = new LicenseData();
-					v.TryLoadEncrypted((string)u.GetValue(CryptoHelper.GetString(472)), LicenseKey, InitVector);
-					if (e == null)
+					LicenseData loaded = new LicenseData();
+					loaded.TryLoadEncrypted((string)key.GetValue(CryptoHelper.GetString(472)), LicenseKey, InitVector);
+					if (data == null)
 					{
-						e = v;
+						data = loaded;
 					}
-					// A copy replaces e only when its serial is strictly higher. With e.Serial 5,
-					// a copy with serial 7 wins, but one with serial 5 is ignored, so on a tie the
-					// copy loaded first is kept.
-					if (v.Serial > e.Serial)
+					// A copy replaces data only when its serial is strictly higher. With data.Serial
+					// 5, a copy with serial 7 wins, but one with serial 5 is ignored, so on a tie
+					// the copy loaded first is kept.
+					if (loaded.Serial > data.Serial)
 					{
-						e = v;
+						data = loaded;
 					}
 				}
 			}
@@ -55,29 +54,29 @@ namespace Licensing
 			{
 			}
 		}
-		internal static void LoadFromAssemblyDirectory(ref LicenseData e, Type o, string p)
+		internal static void LoadFromAssemblyDirectory(ref LicenseData data, Type type, string fileName)
 		{
 			try
 			{
-				string q = LastLicenseKey;
-				if (p != null && p.Length > 0)
+				string name = LastLicenseKey;
+				if (fileName != null && fileName.Length > 0)
 				{
-					q = p;
+					name = fileName;
 				}
-				if (CryptoHelper.FindAssemblyLocation(o.Assembly).ToString().Length > 0 && File.Exists(CryptoHelper.FindAssemblyLocation(o.Assembly).ToString()))
+				if (CryptoHelper.FindAssemblyLocation(type.Assembly).ToString().Length > 0 && File.Exists(CryptoHelper.FindAssemblyLocation(type.Assembly).ToString()))
 				{
-					LicenseData r = new LicenseData();
-					string s = ReadFileText(Path.GetDirectoryName(CryptoHelper.FindAssemblyLocation(o.Assembly).ToString()), q);
-					if (s != null && s.Length > 0)
+					LicenseData loaded = new LicenseData();
+					string text = ReadFileText(Path.GetDirectoryName(CryptoHelper.FindAssemblyLocation(type.Assembly).ToString()), name);
+					if (text != null && text.Length > 0)
 					{
-						r.TryLoadEncrypted(s, LicenseKey, InitVector);
-						if (e == null)
+						loaded.TryLoadEncrypted(text, LicenseKey, InitVector);
+						if (data == null)
 						{
-							e = r;
+							data = loaded;
 						}
-						if (r.Serial > e.Serial)
+						if (loaded.Serial > data.Serial)
 						{
-							e = r;
+							data = loaded;
 						}
 					}
 				}
@@ -86,39 +85,39 @@ namespace Licensing
 			{
 			}
 		}
-		internal static void LoadAll(ref LicenseData e, string o, bool p)
+		internal static void LoadAll(ref LicenseData data, string folder, bool useActiveKey)
 		{
-			LoadFromCommonData(ref e, o, LastLicenseKey);
-			if (p)
+			LoadFromCommonData(ref data, folder, LastLicenseKey);
+			if (useActiveKey)
 			{
 				// This runs after the LastLicenseKey file, so that copy wins when both have the
 				// same serial.
-				LoadFromCommonData(ref e, o, ActiveLicenseKey);
+				LoadFromCommonData(ref data, folder, ActiveLicenseKey);
 			}
 		}
-		internal static void LoadFromCommonData(ref LicenseData e, string o, string p)
+		internal static void LoadFromCommonData(ref LicenseData data, string folder, string fileName)
 		{
 			try
 			{
-				string q = Defaults.StringKey04;
-				if (o != null)
+				string directory = Defaults.StringKey04;
+				if (folder != null)
 				{
-					q = o;
+					directory = folder;
 				}
-				// The folder, q and p are joined with no separator, so q and p must carry their
-				// own.
-				if (File.Exists(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + q + p))
+				// The common data folder, directory and fileName are joined with no separator, so
+				// directory and fileName must carry their own.
+				if (File.Exists(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + directory + fileName))
 				{
-					LicenseData r = new LicenseData();
+					LicenseData loaded = new LicenseData();
 					// The file holds UTF-16 text, matching Encoding.Unicode.GetBytes in Save.
-					r.TryLoadEncrypted(Encoding.Unicode.GetString(ReadAllBytes(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + q + p)), LicenseKey, InitVector);
-					if (e == null)
+					loaded.TryLoadEncrypted(Encoding.Unicode.GetString(ReadAllBytes(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + directory + fileName)), LicenseKey, InitVector);
+					if (data == null)
 					{
-						e = r;
+						data = loaded;
 					}
-					if (r.Serial > e.Serial)
+					if (loaded.Serial > data.Serial)
 					{
-						e = r;
+						data = loaded;
 					}
 				}
 			}
@@ -126,36 +125,36 @@ namespace Licensing
 			{
 			}
 		}
-		internal static void Save(ref LicenseData e, Type o, bool p, string q)
+		internal static void Save(ref LicenseData data, Type type, bool useActiveKey, string keyName)
 		{
-			string r = LastLicenseKey;
-			if (q != null && q.Length > 0)
+			string name = LastLicenseKey;
+			if (keyName != null && keyName.Length > 0)
 			{
-				r = q;
+				name = keyName;
 			}
-			// When p is set, an extra registry copy is written under ActiveLicenseKey.
-			if (p)
+			// When useActiveKey is set, an extra registry copy is written under ActiveLicenseKey.
+			if (useActiveKey)
 			{
 				try
 				{
-					string s = Defaults.StringKey01;
-					string t = ActiveLicenseKey + CryptoHelper.GetString(412);
-					RegistryKey u = Registry.CurrentUser;
-					RegistryKey v = u.OpenSubKey(s + t, false);
+					string registryPath = Defaults.StringKey01;
+					string subKey = ActiveLicenseKey + CryptoHelper.GetString(412);
+					RegistryKey root = Registry.CurrentUser;
+					RegistryKey key = root.OpenSubKey(registryPath + subKey, false);
 					// A missing key is created, then opened again because the first open was
 					// read-only.
-					if (v == null)
+					if (key == null)
 					{
-						u = Registry.CurrentUser;
-						v = u.CreateSubKey(s + t);
+						root = Registry.CurrentUser;
+						key = root.CreateSubKey(registryPath + subKey);
 					}
-					u = Registry.CurrentUser;
-					v = u.OpenSubKey(s + t, true);
-					if (v != null)
+					root = Registry.CurrentUser;
+					key = root.OpenSubKey(registryPath + subKey, true);
+					if (key != null)
 					{
-						string w = e.SerializeEncrypted(LicenseKey, InitVector);
-						v.SetValue(CryptoHelper.GetString(472), w);
-						v.Close();
+						string text = data.SerializeEncrypted(LicenseKey, InitVector);
+						key.SetValue(CryptoHelper.GetString(472), text);
+						key.Close();
 					}
 				}
 				catch
@@ -164,22 +163,22 @@ namespace Licensing
 			}
 			try
 			{
-				string x = Defaults.StringKey01;
-				string y = r + CryptoHelper.GetString(412);
-				RegistryKey z = Registry.CurrentUser;
-				RegistryKey aa = z.OpenSubKey(x + y, false);
-				if (aa == null)
+				string registryPath = Defaults.StringKey01;
+				string subKey = name + CryptoHelper.GetString(412);
+				RegistryKey root = Registry.CurrentUser;
+				RegistryKey key = root.OpenSubKey(registryPath + subKey, false);
+				if (key == null)
 				{
-					z = Registry.CurrentUser;
-					aa = z.CreateSubKey(x + y);
+					root = Registry.CurrentUser;
+					key = root.CreateSubKey(registryPath + subKey);
 				}
-				z = Registry.CurrentUser;
-				aa = z.OpenSubKey(x + y, true);
-				if (aa != null)
+				root = Registry.CurrentUser;
+				key = root.OpenSubKey(registryPath + subKey, true);
+				if (key != null)
 				{
-					string ab = e.SerializeEncrypted(LicenseKey, InitVector);
-					aa.SetValue(CryptoHelper.GetString(472), ab);
-					aa.Close();
+					string text = data.SerializeEncrypted(LicenseKey, InitVector);
+					key.SetValue(CryptoHelper.GetString(472), text);
+					key.Close();
 				}
 			}
 			catch
@@ -187,9 +186,9 @@ namespace Licensing
 			}
 			try
 			{
-				if (CryptoHelper.FindAssemblyLocation(o.Assembly).ToString().Length > 0 && File.Exists(CryptoHelper.FindAssemblyLocation(o.Assembly).ToString()))
+				if (CryptoHelper.FindAssemblyLocation(type.Assembly).ToString().Length > 0 && File.Exists(CryptoHelper.FindAssemblyLocation(type.Assembly).ToString()))
 				{
-					SendDeviceControl(e.SerializeEncrypted(LicenseKey, InitVector), Path.GetDirectoryName(CryptoHelper.FindAssemblyLocation(o.Assembly).ToString()), r);
+					SendDeviceControl(data.SerializeEncrypted(LicenseKey, InitVector), Path.GetDirectoryName(CryptoHelper.FindAssemblyLocation(type.Assembly).ToString()), name);
 				}
 			}
 			catch
@@ -199,10 +198,10 @@ namespace Licensing
 			{
 				// FileMode.Create truncates any existing file. The path always uses StringKey04,
 				// even when a load used another folder.
-				FileStream ac = new FileStream(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + Defaults.StringKey04 + r, FileMode.Create, FileAccess.ReadWrite);
-				byte[] ad = Encoding.Unicode.GetBytes(e.SerializeEncrypted(LicenseKey, InitVector));
-				ac.Write(ad, 0, ad.Length);
-				ac.Close();
+				FileStream stream = new FileStream(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + Defaults.StringKey04 + name, FileMode.Create, FileAccess.ReadWrite);
+				byte[] bytes = Encoding.Unicode.GetBytes(data.SerializeEncrypted(LicenseKey, InitVector));
+				stream.Write(bytes, 0, bytes.Length);
+				stream.Close();
 			}
 			catch
 			{
