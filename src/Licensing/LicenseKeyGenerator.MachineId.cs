@@ -91,7 +91,7 @@ namespace Licensing
 
 		private static string GetCpuId()
 		{
-			if (!IsExpired)
+			if (!IsCpuIdRead)
 			{
 				try
 				{
@@ -119,50 +119,50 @@ namespace Licensing
 							}
 						}
 					}
-					ServerPath = text;
+					CpuId = text;
 				}
 				catch
 				{
 				}
 				// The flag is set even when the query threw, so a failed lookup is not retried.
 				// Every later call returns the cached value.
-				IsExpired = true;
+				IsCpuIdRead = true;
 			}
-			if (ServerPath == string.Empty)
+			if (CpuId == string.Empty)
 			{
-				ServerPath = "";
+				CpuId = "";
 			}
-			return ServerPath;
+			return CpuId;
 		}
 
 		private static string GetBaseboardId()
 		{
-			if (!IsOffline)
+			if (!IsBaseboardIdRead)
 			{
 				// The flag is set before the query, so an exception still counts as the one
 				// attempt.
-				IsOffline = true;
+				IsBaseboardIdRead = true;
 				try
 				{
 					ManagementObjectCollection managementObjectCollection = GetWmiInstances(Hashing.CryptoHelper.GetString(2166));
 					// Three property values are concatenated in a fixed order. A missing one adds
 					// "" rather than failing, so the result only changes if a value changes.
-					ExpiryNote = GetFirstPropertyValue(managementObjectCollection, Hashing.CryptoHelper.GetString(2200)) + GetFirstPropertyValue(managementObjectCollection, Hashing.CryptoHelper.GetString(2218)) + GetFirstPropertyValue(managementObjectCollection, Hashing.CryptoHelper.GetString(2246));
+					BaseboardId = GetFirstPropertyValue(managementObjectCollection, Hashing.CryptoHelper.GetString(2200)) + GetFirstPropertyValue(managementObjectCollection, Hashing.CryptoHelper.GetString(2218)) + GetFirstPropertyValue(managementObjectCollection, Hashing.CryptoHelper.GetString(2246));
 				}
 				catch
 				{
 				}
-				if (ExpiryNote == string.Empty)
+				if (BaseboardId == string.Empty)
 				{
-					ExpiryNote = "";
+					BaseboardId = "";
 				}
 			}
-			return ExpiryNote;
+			return BaseboardId;
 		}
 
 		private static string GetSystemUuid()
 		{
-			if (!IsBlocked)
+			if (!IsAdapterAddressRead)
 			{
 				try
 				{
@@ -197,23 +197,23 @@ namespace Licensing
 							}
 						}
 					}
-					OfflineToken = text;
+					AdapterAddress = text;
 				}
 				catch
 				{
 				}
-				IsBlocked = true;
+				IsAdapterAddressRead = true;
 			}
-			if (OfflineToken == string.Empty)
+			if (AdapterAddress == string.Empty)
 			{
-				OfflineToken = "";
+				AdapterAddress = "";
 			}
-			return OfflineToken;
+			return AdapterAddress;
 		}
 
 		private static string GetMacAddress()
 		{
-			if (!IsSubscribed)
+			if (!IsMacAddressRead)
 			{
 				try
 				{
@@ -266,27 +266,27 @@ namespace Licensing
 							}
 							text4 += text2.Substring(num2 * 2, 2);
 						}
-						BlockReason = text4;
+						MacAddress = text4;
 					}
 					else
 					{
 						// With no matching adapter, or on any failure, the result comes from
 						// GetSystemUuid. So the network identifier is never empty just because the
 						// adapter lookup failed.
-						BlockReason = GetSystemUuid();
+						MacAddress = GetSystemUuid();
 					}
 				}
 				catch
 				{
-					BlockReason = GetSystemUuid();
+					MacAddress = GetSystemUuid();
 				}
-				IsSubscribed = true;
-				if (BlockReason == string.Empty)
+				IsMacAddressRead = true;
+				if (MacAddress == string.Empty)
 				{
-					BlockReason = "";
+					MacAddress = "";
 				}
 			}
-			return BlockReason;
+			return MacAddress;
 		}
 
 		internal static string GetWmiPropertyValue(string className, string propertyName)
@@ -358,49 +358,49 @@ namespace Licensing
 
 		private static string GetBiosId()
 		{
-			if (!IsSeatLimited)
+			if (!IsBiosIdRead)
 			{
 				try
 				{
-					IsSeatLimited = true;
+					IsBiosIdRead = true;
 					ManagementObjectCollection managementObjectCollection = GetWmiInstances(Hashing.CryptoHelper.GetString(2680));
 					// Four values concatenated in a fixed order. Reordering them changes the
 					// identifier produced.
-					SubscriptionId = GetFirstPropertyValue(managementObjectCollection, Hashing.CryptoHelper.GetString(2218)) + GetFirstPropertyValue(managementObjectCollection, Hashing.CryptoHelper.GetString(2704)) + GetFirstPropertyValue(managementObjectCollection, Hashing.CryptoHelper.GetString(2742)) + GetFirstPropertyValue(managementObjectCollection, Hashing.CryptoHelper.GetString(2768));
+					BiosId = GetFirstPropertyValue(managementObjectCollection, Hashing.CryptoHelper.GetString(2218)) + GetFirstPropertyValue(managementObjectCollection, Hashing.CryptoHelper.GetString(2704)) + GetFirstPropertyValue(managementObjectCollection, Hashing.CryptoHelper.GetString(2742)) + GetFirstPropertyValue(managementObjectCollection, Hashing.CryptoHelper.GetString(2768));
 				}
 				catch
 				{
-					SubscriptionId = "";
+					BiosId = "";
 				}
 			}
-			return SubscriptionId;
+			return BiosId;
 		}
 
 		private static string GetChassisSerial()
 		{
-			if (!IsTampered)
+			if (!IsChassisSerialRead)
 			{
 				try
 				{
-					IsTampered = true;
-					SeatToken = GetWmiPropertyValue(Hashing.CryptoHelper.GetString(2786), Hashing.CryptoHelper.GetString(2246));
+					IsChassisSerialRead = true;
+					ChassisSerial = GetWmiPropertyValue(Hashing.CryptoHelper.GetString(2786), Hashing.CryptoHelper.GetString(2246));
 				}
 				catch
 				{
-					SeatToken = "";
+					ChassisSerial = "";
 				}
 			}
-			return SeatToken;
+			return ChassisSerial;
 		}
 
 		private static string GetDiskSerialNumber()
 		{
-			if (IsCloudSynced)
+			if (IsDiskSerialNumberRead)
 			{
-				return TamperNote;
+				return DiskSerialNumber;
 			}
-			IsCloudSynced = true;
-			TamperNote = "";
+			IsDiskSerialNumberRead = true;
+			DiskSerialNumber = "";
 			try
 			{
 				ArrayList arrayList = new ArrayList();
@@ -436,14 +436,14 @@ namespace Licensing
 						{
 							break;
 						}
-						TamperNote = obj.ToString().Trim();
-						return TamperNote;
+						DiskSerialNumber = obj.ToString().Trim();
+						return DiskSerialNumber;
 					}
 				}
 			}
 			catch
 			{
-				TamperNote = "";
+				DiskSerialNumber = "";
 			}
 			// Only a match is stored, so later calls return the cached empty string without
 			// querying again.
@@ -452,12 +452,12 @@ namespace Licensing
 
 		private static string GetDiskSerialFromMap()
 		{
-			if (IsRenewed)
+			if (IsDiskSerialFromMapRead)
 			{
-				return CloudToken;
+				return DiskSerialFromMap;
 			}
-			IsRenewed = true;
-			CloudToken = "";
+			IsDiskSerialFromMapRead = true;
+			DiskSerialFromMap = "";
 			try
 			{
 				ArrayList arrayList = new ArrayList();
@@ -494,8 +494,8 @@ namespace Licensing
 						{
 							continue;
 						}
-						CloudToken = dictionary[text];
-						return CloudToken;
+						DiskSerialFromMap = dictionary[text];
+						return DiskSerialFromMap;
 					}
 				}
 			}
@@ -507,9 +507,9 @@ namespace Licensing
 
 		private static string GetPnpDeviceId()
 		{
-			if (!IsGraceActive)
+			if (!IsPnpDeviceIdRead)
 			{
-				IsGraceActive = true;
+				IsPnpDeviceIdRead = true;
 				try
 				{
 					string text = string.Empty;
@@ -558,21 +558,21 @@ namespace Licensing
 					{
 						text = "";
 					}
-					RenewalToken = text;
-					if (RenewalToken.Length > 0)
+					PnpDeviceId = text;
+					if (PnpDeviceId.Length > 0)
 					{
 						// Only the segment after the last backslash is kept, e.g. "A\B\C" gives
 						// "C". A value without backslashes is kept whole.
-						string[] array = RenewalToken.Split('\\');
-						RenewalToken = array[array.Length - 1];
+						string[] array = PnpDeviceId.Split('\\');
+						PnpDeviceId = array[array.Length - 1];
 					}
 				}
 				catch
 				{
-					RenewalToken = "";
+					PnpDeviceId = "";
 				}
 			}
-			return RenewalToken;
+			return PnpDeviceId;
 		}
 
 		internal static string GetSmbiosUuid()

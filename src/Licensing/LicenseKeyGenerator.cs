@@ -88,24 +88,24 @@ namespace Licensing
         private static string LicenseMessage;
         internal static string LastLicenseKey;
         internal static string ActiveLicenseKey;
-        private static string ServerPath;
-        private static bool IsExpired;
-        private static string ExpiryNote;
-        private static bool IsOffline;
-        private static string OfflineToken;
-        private static bool IsBlocked;
-        private static string BlockReason;
-        private static bool IsSubscribed;
-        private static string SubscriptionId;
-        private static bool IsSeatLimited;
-        private static string SeatToken;
-        private static bool IsTampered;
-        private static string TamperNote;
-        private static bool IsCloudSynced;
-        private static string CloudToken;
-        private static bool IsRenewed;
-        private static string RenewalToken;
-        private static bool IsGraceActive;
+        private static string CpuId;
+        private static bool IsCpuIdRead;
+        private static string BaseboardId;
+        private static bool IsBaseboardIdRead;
+        private static string AdapterAddress;
+        private static bool IsAdapterAddressRead;
+        private static string MacAddress;
+        private static bool IsMacAddressRead;
+        private static string BiosId;
+        private static bool IsBiosIdRead;
+        private static string ChassisSerial;
+        private static bool IsChassisSerialRead;
+        private static string DiskSerialNumber;
+        private static bool IsDiskSerialNumberRead;
+        private static string DiskSerialFromMap;
+        private static bool IsDiskSerialFromMapRead;
+        private static string PnpDeviceId;
+        private static bool IsPnpDeviceIdRead;
 
         static LicenseKeyGenerator()
         {
@@ -136,24 +136,24 @@ namespace Licensing
             LicenseMessage = null;
             LastLicenseKey = "";
             ActiveLicenseKey = "";
-            ServerPath = "";
-            IsExpired = false;
-            ExpiryNote = "";
-            IsOffline = false;
-            OfflineToken = "";
-            IsBlocked = false;
-            BlockReason = "";
-            IsSubscribed = false;
-            SubscriptionId = "";
-            IsSeatLimited = false;
-            SeatToken = "";
-            IsTampered = false;
-            TamperNote = "";
-            IsCloudSynced = false;
-            CloudToken = "";
-            IsRenewed = false;
-            RenewalToken = "";
-            IsGraceActive = false;
+            CpuId = "";
+            IsCpuIdRead = false;
+            BaseboardId = "";
+            IsBaseboardIdRead = false;
+            AdapterAddress = "";
+            IsAdapterAddressRead = false;
+            MacAddress = "";
+            IsMacAddressRead = false;
+            BiosId = "";
+            IsBiosIdRead = false;
+            ChassisSerial = "";
+            IsChassisSerialRead = false;
+            DiskSerialNumber = "";
+            IsDiskSerialNumberRead = false;
+            DiskSerialFromMap = "";
+            IsDiskSerialFromMapRead = false;
+            PnpDeviceId = "";
+            IsPnpDeviceIdRead = false;
         }
 
         private static int GetValidationToken()
