@@ -160,7 +160,7 @@ namespace Licensing
 			return BaseboardId;
 		}
 
-		private static string GetSystemUuid()
+		private static string GetAdapterAddress()
 		{
 			if (!IsAdapterAddressRead)
 			{
@@ -169,7 +169,7 @@ namespace Licensing
 					// The native lookup is tried first. WMI is queried only when it returns an
 					// empty string, and then only instances whose flag property is true and whose
 					// value is non-empty count.
-					string text = GetSmbiosUuid();
+					string text = GetFirstAdapterAddress();
 					if (text.Length == 0)
 					{
 						text = string.Empty;
@@ -271,14 +271,14 @@ namespace Licensing
 					else
 					{
 						// With no matching adapter, or on any failure, the result comes from
-						// GetSystemUuid. So the network identifier is never empty just because the
+						// GetAdapterAddress. So the network identifier is never empty just because the
 						// adapter lookup failed.
-						MacAddress = GetSystemUuid();
+						MacAddress = GetAdapterAddress();
 					}
 				}
 				catch
 				{
-					MacAddress = GetSystemUuid();
+					MacAddress = GetAdapterAddress();
 				}
 				IsMacAddressRead = true;
 				if (MacAddress == string.Empty)
@@ -575,12 +575,12 @@ namespace Licensing
 			return PnpDeviceId;
 		}
 
-		internal static string GetSmbiosUuid()
+		internal static string GetFirstAdapterAddress()
 		{
 			string text = string.Empty;
 			try
 			{
-				long num = Marshal.SizeOf(typeof(NativeRecord));
+				long num = Marshal.SizeOf(typeof(AdapterInfo));
 				IntPtr intPtr = Marshal.AllocHGlobal(new IntPtr(num));
 				// GetAdaptersInfo returns 111 when the buffer is too small and writes the size it
 				// needs into num, so the buffer is grown once and the call repeated. Any other
@@ -594,12 +594,12 @@ namespace Licensing
 				if (num2 == 0)
 				{
 					IntPtr ptr = intPtr;
-					// Only the first record in the buffer is read. The first Attributes bytes of
-					// Hash are appended in order, each using the same format string.
-					NativeRecord nativeRecord = (NativeRecord)Marshal.PtrToStructure(ptr, typeof(NativeRecord));
-					for (int i = 0; i < nativeRecord.Attributes; i++)
+					// Only the first record in the buffer is read. The first AddressLength bytes of
+					// Address are appended in order, each using the same format string.
+					AdapterInfo adapterInfo = (AdapterInfo)Marshal.PtrToStructure(ptr, typeof(AdapterInfo));
+					for (int i = 0; i < adapterInfo.AddressLength; i++)
 					{
-						text += nativeRecord.Hash[i].ToString(Hashing.CryptoHelper.GetString(1882));
+						text += adapterInfo.Address[i].ToString(Hashing.CryptoHelper.GetString(1882));
 					}
 					Marshal.FreeHGlobal(intPtr);
 				}

@@ -370,7 +370,7 @@ namespace Licensing
         }
 
         [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Ansi)]
-        internal struct NativeRecord
+        internal struct AdapterInfo
         {
             internal IntPtr Next;
             internal uint ComboIndex;
@@ -378,9 +378,9 @@ namespace Licensing
             internal string AdapterName;
             [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 132)]
             internal string Description;
-            internal uint Attributes;
+            internal uint AddressLength;
             [MarshalAs(UnmanagedType.ByValArray, SizeConst = 8)]
-            internal byte[] Hash;
+            internal byte[] Address;
         }
 
     }
