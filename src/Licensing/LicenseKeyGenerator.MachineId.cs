@@ -56,33 +56,33 @@ namespace Licensing
 
 		private static string ReadFileText(string directory, string fileName)
 		{
-			uint num = CreateFile(directory + Hashing.CryptoHelper.GetString(2100) + fileName, SignBitMask, 1u, IntPtr.Zero, 3u, 0u, IntPtr.Zero);
+			uint handle = CreateFile(directory + Hashing.CryptoHelper.GetString(2100) + fileName, GenericRead, 1u, IntPtr.Zero, 3u, 0u, IntPtr.Zero);
 			// CreateFile returns the handle as uint. uint.MaxValue is INVALID_HANDLE_VALUE, the
 			// open-failure result.
-			if (num != uint.MaxValue)
+			if (handle != uint.MaxValue)
 			{
-				uint num2 = GetFileSize(num, IntPtr.Zero);
-				byte[] array = new byte[num2];
-				uint num3 = 0u;
-				ReadFile(num, array, num2, ref num3, IntPtr.Zero);
-				CloseHandle(num);
+				uint size = GetFileSize(handle, IntPtr.Zero);
+				byte[] bytes = new byte[size];
+				uint bytesRead = 0u;
+				ReadFile(handle, bytes, size, ref bytesRead, IntPtr.Zero);
+				CloseHandle(handle);
 				// The content is decoded as ASCII, so bytes above 127 do not survive.
-				return Encoding.ASCII.GetString(array, 0, array.Length);
+				return Encoding.ASCII.GetString(bytes, 0, bytes.Length);
 			}
 			// The message is the directory only, not the full path.
 			throw new Exception(directory);
 		}
 
-		private static uint SendDeviceControl(string text, string directory, string fileName)
+		private static uint WriteFileText(string text, string directory, string fileName)
 		{
 			byte[] bytes = Encoding.ASCII.GetBytes(text);
 			uint result = 0u;
-			uint num = CreateFile(directory + Hashing.CryptoHelper.GetString(2100) + fileName, HighBitMask, 2u, IntPtr.Zero, 2u, 0u, IntPtr.Zero);
+			uint handle = CreateFile(directory + Hashing.CryptoHelper.GetString(2100) + fileName, GenericWrite, 2u, IntPtr.Zero, 2u, 0u, IntPtr.Zero);
 			// Returns the number of bytes written. The handle is closed whether or not the write
 			// succeeds.
-			bool flag = WriteFile(num, bytes, (uint)bytes.Length, ref result, IntPtr.Zero);
-			CloseHandle(num);
-			if (!flag)
+			bool written = WriteFile(handle, bytes, (uint)bytes.Length, ref result, IntPtr.Zero);
+			CloseHandle(handle);
+			if (!written)
 			{
 				throw new Win32Exception(Marshal.GetLastWin32Error());
 			}

@@ -188,7 +188,7 @@ namespace Licensing
 			{
 				if (CryptoHelper.FindAssemblyLocation(type.Assembly).ToString().Length > 0 && File.Exists(CryptoHelper.FindAssemblyLocation(type.Assembly).ToString()))
 				{
-					SendDeviceControl(data.SerializeEncrypted(LicenseKey, InitVector), Path.GetDirectoryName(CryptoHelper.FindAssemblyLocation(type.Assembly).ToString()), name);
+					WriteFileText(data.SerializeEncrypted(LicenseKey, InitVector), Path.GetDirectoryName(CryptoHelper.FindAssemblyLocation(type.Assembly).ToString()), name);
 				}
 			}
 			catch

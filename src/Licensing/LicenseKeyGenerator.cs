@@ -57,8 +57,8 @@ namespace Licensing
         private const uint SeedConstantA = 842502087;
         private const uint SeedConstantB = 3579807591;
         private const uint SeedConstantC = 273326509;
-        private const uint HighBitMask = 1073741824;
-        private const uint SignBitMask = 2147483648;
+        private const uint GenericWrite = 1073741824;
+        private const uint GenericRead = 2147483648;
         private const uint StateOne = 1u;
         private const uint StateTwo = 2;
         private const uint ModeOne = 1;
