@@ -217,18 +217,18 @@ namespace Licensing
 			{
 				try
 				{
-					List<string> list = new List<string>();
+					List<string> addresses = new List<string>();
 					ManagementObjectSearcher managementObjectSearcher = new ManagementObjectSearcher(Hashing.CryptoHelper.GetString(2390));
 					foreach (ManagementObject managementObject in managementObjectSearcher.Get())
 					{
 						if (managementObject[Hashing.CryptoHelper.GetString(2618)].ToString().Contains(Hashing.CryptoHelper.GetString(2644)))
 						{
-							string item = managementObject[Hashing.CryptoHelper.GetString(2656)].ToString().Replace(Hashing.CryptoHelper.GetString(2100), "");
-							list.Add(item);
+							string address = managementObject[Hashing.CryptoHelper.GetString(2656)].ToString().Replace(Hashing.CryptoHelper.GetString(2100), "");
+							addresses.Add(address);
 						}
 					}
-					string text2 = "";
-					int num = int.MaxValue;
+					string bestAddress = "";
+					int lowestIndex = int.MaxValue;
 					NetworkInterface[] allNetworkInterfaces = NetworkInterface.GetAllNetworkInterfaces();
 					// Among Ethernet-type adapters with IPv4 whose address also passed the query
 					// above, the lowest IPv4 interface index wins. This keeps the choice the same
@@ -237,36 +237,36 @@ namespace Licensing
 					{
 						if ((networkInterface.NetworkInterfaceType == NetworkInterfaceType.Ethernet || networkInterface.NetworkInterfaceType == NetworkInterfaceType.FastEthernetFx || networkInterface.NetworkInterfaceType == NetworkInterfaceType.FastEthernetT) && networkInterface.Supports(NetworkInterfaceComponent.IPv4))
 						{
-							string text3 = networkInterface.GetPhysicalAddress().ToString();
+							string physicalAddress = networkInterface.GetPhysicalAddress().ToString();
 							// Entries must equal PhysicalAddress.ToString() exactly, which is
 							// uppercase hex with no separators.
-							if (list.Contains(text3))
+							if (addresses.Contains(physicalAddress))
 							{
 								IPv4InterfaceProperties iPv4Properties = networkInterface.GetIPProperties().GetIPv4Properties();
-								if (iPv4Properties != null && iPv4Properties.Index < num)
+								if (iPv4Properties != null && iPv4Properties.Index < lowestIndex)
 								{
-									num = iPv4Properties.Index;
-									text2 = text3;
+									lowestIndex = iPv4Properties.Index;
+									bestAddress = physicalAddress;
 								}
 							}
 						}
 					}
-					if (text2.Length > 0)
+					if (bestAddress.Length > 0)
 					{
-						string text4 = "";
-						int num2;
+						string formatted = "";
+						int pair;
 						// A separator goes between each pair of characters. A 12-character address
 						// gives 6 pairs and 5 separators. With an odd length, the last character
 						// is dropped.
-						for (num2 = 0; num2 < text2.Length / 2; num2++)
+						for (pair = 0; pair < bestAddress.Length / 2; pair++)
 						{
-							if (num2 > 0)
+							if (pair > 0)
 							{
-								text4 += Hashing.CryptoHelper.GetString(242);
+								formatted += Hashing.CryptoHelper.GetString(242);
 							}
-							text4 += text2.Substring(num2 * 2, 2);
+							formatted += bestAddress.Substring(pair * 2, 2);
 						}
-						MacAddress = text4;
+						MacAddress = formatted;
 					}
 					else
 					{
@@ -403,20 +403,20 @@ namespace Licensing
 			DiskSerialNumber = "";
 			try
 			{
-				ArrayList arrayList = new ArrayList();
+				ArrayList candidates = new ArrayList();
 				ManagementObjectSearcher managementObjectSearcher = new ManagementObjectSearcher(Hashing.CryptoHelper.GetString(2832));
 				foreach (ManagementObject managementObject in managementObjectSearcher.Get())
 				{
 					if (managementObject[Hashing.CryptoHelper.GetString(2894)] != null && managementObject[Hashing.CryptoHelper.GetString(2914)] != null && managementObject[Hashing.CryptoHelper.GetString(2914)].ToString() != Hashing.CryptoHelper.GetString(2944) && managementObject[Hashing.CryptoHelper.GetString(2914)].ToString() != Hashing.CryptoHelper.GetString(2954))
 					{
-						arrayList.Add(managementObject[Hashing.CryptoHelper.GetString(2894)].ToString());
+						candidates.Add(managementObject[Hashing.CryptoHelper.GetString(2894)].ToString());
 					}
 				}
 				ManagementObjectSearcher managementObjectSearcher2 = new ManagementObjectSearcher(Hashing.CryptoHelper.GetString(2966));
 				ManagementObjectCollection managementObjectCollection = managementObjectSearcher2.Get();
 				// The outer loop follows the first query's order, so the earliest qualifying entry
 				// has priority. Each entry scans the whole second collection.
-				foreach (string b in arrayList)
+				foreach (string candidate in candidates)
 				{
 					foreach (ManagementObject managementObject2 in managementObjectCollection)
 					{
@@ -424,19 +424,19 @@ namespace Licensing
 						{
 							continue;
 						}
-						string left = managementObject2[Hashing.CryptoHelper.GetString(3036)].ToString();
-						if (left != b || managementObject2[Hashing.CryptoHelper.GetString(2246)] == null)
+						string id = managementObject2[Hashing.CryptoHelper.GetString(3036)].ToString();
+						if (id != candidate || managementObject2[Hashing.CryptoHelper.GetString(2246)] == null)
 						{
 							continue;
 						}
-						object obj = managementObject2[Hashing.CryptoHelper.GetString(2246)];
+						object serial = managementObject2[Hashing.CryptoHelper.GetString(2246)];
 						// A matching entry with no value, or one starting with control character
 						// 31, ends the search for this candidate and moves on to the next one.
-						if (obj == null || obj.ToString() == string.Empty || obj.ToString()[0] == Convert.ToChar(31))
+						if (serial == null || serial.ToString() == string.Empty || serial.ToString()[0] == Convert.ToChar(31))
 						{
 							break;
 						}
-						DiskSerialNumber = obj.ToString().Trim();
+						DiskSerialNumber = serial.ToString().Trim();
 						return DiskSerialNumber;
 					}
 				}
@@ -460,26 +460,26 @@ namespace Licensing
 			DiskSerialFromMap = "";
 			try
 			{
-				ArrayList arrayList = new ArrayList();
-				Dictionary<string, string> dictionary = new Dictionary<string, string>();
+				ArrayList candidates = new ArrayList();
+				Dictionary<string, string> serials = new Dictionary<string, string>();
 				ManagementObjectSearcher managementObjectSearcher = new ManagementObjectSearcher(Hashing.CryptoHelper.GetString(2832));
 				foreach (ManagementObject managementObject in managementObjectSearcher.Get())
 				{
 					if (managementObject[Hashing.CryptoHelper.GetString(2894)] != null && managementObject[Hashing.CryptoHelper.GetString(2914)] != null && managementObject[Hashing.CryptoHelper.GetString(2914)].ToString() != Hashing.CryptoHelper.GetString(2944) && managementObject[Hashing.CryptoHelper.GetString(2914)].ToString() != Hashing.CryptoHelper.GetString(2954))
 					{
-						arrayList.Add(managementObject[Hashing.CryptoHelper.GetString(2894)].ToString());
+						candidates.Add(managementObject[Hashing.CryptoHelper.GetString(2894)].ToString());
 						if (managementObject[Hashing.CryptoHelper.GetString(2246)] != null && managementObject[Hashing.CryptoHelper.GetString(2246)].ToString().Trim().Length > 0)
 						{
 							// When keys repeat, the last value replaces earlier ones. Only
 							// non-blank trimmed values are stored, so a candidate without one can
 							// never match below.
-							dictionary[managementObject[Hashing.CryptoHelper.GetString(2894)].ToString()] = managementObject[Hashing.CryptoHelper.GetString(2246)].ToString().Trim();
+							serials[managementObject[Hashing.CryptoHelper.GetString(2894)].ToString()] = managementObject[Hashing.CryptoHelper.GetString(2246)].ToString().Trim();
 						}
 					}
 				}
 				ManagementObjectSearcher managementObjectSearcher2 = new ManagementObjectSearcher(Hashing.CryptoHelper.GetString(2966));
 				ManagementObjectCollection managementObjectCollection = managementObjectSearcher2.Get();
-				foreach (string item in arrayList)
+				foreach (string candidate in candidates)
 				{
 					foreach (ManagementObject managementObject2 in managementObjectCollection)
 					{
@@ -487,14 +487,14 @@ namespace Licensing
 						{
 							continue;
 						}
-						string text = managementObject2[Hashing.CryptoHelper.GetString(3036)].ToString();
+						string id = managementObject2[Hashing.CryptoHelper.GetString(3036)].ToString();
 						// The value comes from the first query. The second collection is only used
 						// to confirm the key appears there.
-						if (text != item || !dictionary.ContainsKey(text))
+						if (id != candidate || !serials.ContainsKey(id))
 						{
 							continue;
 						}
-						DiskSerialFromMap = dictionary[text];
+						DiskSerialFromMap = serials[id];
 						return DiskSerialFromMap;
 					}
 				}
@@ -563,8 +563,8 @@ namespace Licensing
 					{
 						// Only the segment after the last backslash is kept, e.g. "A\B\C" gives
 						// "C". A value without backslashes is kept whole.
-						string[] array = PnpDeviceId.Split('\\');
-						PnpDeviceId = array[array.Length - 1];
+						string[] segments = PnpDeviceId.Split('\\');
+						PnpDeviceId = segments[segments.Length - 1];
 					}
 				}
 				catch
@@ -580,32 +580,31 @@ namespace Licensing
 			string text = string.Empty;
 			try
 			{
-				long num = Marshal.SizeOf(typeof(AdapterInfo));
-				IntPtr intPtr = Marshal.AllocHGlobal(new IntPtr(num));
+				long bufferLength = Marshal.SizeOf(typeof(AdapterInfo));
+				IntPtr buffer = Marshal.AllocHGlobal(new IntPtr(bufferLength));
 				// GetAdaptersInfo returns 111 when the buffer is too small and writes the size it
-				// needs into num, so the buffer is grown once and the call repeated. Any other
-				// nonzero result leaves text empty.
-				int num2 = GetAdaptersInfo(intPtr, ref num);
-				if (num2 == 111)
+				// needs into bufferLength, so the buffer is grown once and the call repeated. Any
+				// other nonzero result leaves text empty.
+				int result = GetAdaptersInfo(buffer, ref bufferLength);
+				if (result == 111)
 				{
-					intPtr = Marshal.ReAllocHGlobal(intPtr, new IntPtr(num));
-					num2 = GetAdaptersInfo(intPtr, ref num);
+					buffer = Marshal.ReAllocHGlobal(buffer, new IntPtr(bufferLength));
+					result = GetAdaptersInfo(buffer, ref bufferLength);
 				}
-				if (num2 == 0)
+				if (result == 0)
 				{
-					IntPtr ptr = intPtr;
 					// Only the first record in the buffer is read. The first AddressLength bytes of
 					// Address are appended in order, each using the same format string.
-					AdapterInfo adapterInfo = (AdapterInfo)Marshal.PtrToStructure(ptr, typeof(AdapterInfo));
+					AdapterInfo adapterInfo = (AdapterInfo)Marshal.PtrToStructure(buffer, typeof(AdapterInfo));
 					for (int i = 0; i < adapterInfo.AddressLength; i++)
 					{
 						text += adapterInfo.Address[i].ToString(Hashing.CryptoHelper.GetString(1882));
 					}
-					Marshal.FreeHGlobal(intPtr);
+					Marshal.FreeHGlobal(buffer);
 				}
 				else
 				{
-					Marshal.FreeHGlobal(intPtr);
+					Marshal.FreeHGlobal(buffer);
 				}
 			}
 			catch
