@@ -45,51 +45,51 @@ namespace Licensing
 									Int32 index;
 									for (index=0;index<parts.Length/2;index++)
 									{
-										if (parts[index*2]== LicenseKeyGenerator.Defaults.StringKey27) 
+										if (parts[index*2]== LicenseKeyGenerator.Defaults.FailureCountKey) 
 										{
 											FailureCount= ParseInt(parts[index*2+1]);
 										}
-										else if (parts[index*2]== LicenseKeyGenerator.Defaults.StringKey28) 
+										else if (parts[index*2]== LicenseKeyGenerator.Defaults.MaxDevicesKey) 
 										{
 											MaxDevices = ParseInt(parts[index*2+1]);
 										} 
-										else if (parts[index*2]== LicenseKeyGenerator.Defaults.StringKey29) 
+										else if (parts[index*2]== LicenseKeyGenerator.Defaults.MaxSessionsKey) 
 										{
 											MaxSessions= ParseInt(parts[index*2+1]);
 										}
-										else if (parts[index*2]== LicenseKeyGenerator.Defaults.StringKey30) 
+										else if (parts[index*2]== LicenseKeyGenerator.Defaults.EditionLevelKey) 
 										{
 											EditionLevel= ParseInt(parts[index*2+1]);
 										}
-										else if (parts[index*2]== LicenseKeyGenerator.Defaults.StringKey31) 
+										else if (parts[index*2]== LicenseKeyGenerator.Defaults.SerialKey) 
 										{
 											Serial = ParseULong(parts[index*2+1]);
 										} 
-										else if (parts[index*2]== LicenseKeyGenerator.Defaults.StringKey32) 
+										else if (parts[index*2]== LicenseKeyGenerator.Defaults.CreatedDateKey) 
 										{
 											CreatedDate= ParseDate(parts[index*2+1]);
 										}
-										else if (parts[index*2]== LicenseKeyGenerator.Defaults.StringKey33) 
+										else if (parts[index*2]== LicenseKeyGenerator.Defaults.CheckedDateKey) 
 										{
 											CheckedDate = ParseDate(parts[index*2+1]);
 										} 
-										else if (parts[index*2]== LicenseKeyGenerator.Defaults.StringKey35) 
+										else if (parts[index*2]== LicenseKeyGenerator.Defaults.BaseDateKey) 
 										{
 											BaseDate= ParseDate(parts[index*2+1]);
 										}
-										else if (parts[index*2]== LicenseKeyGenerator.Defaults.StringKey36) 
+										else if (parts[index*2]== LicenseKeyGenerator.Defaults.IsTrialKey) 
 										{
 											IsTrial= ParseBool(parts[index*2+1]);
 										}
-										else if (parts[index*2]== LicenseKeyGenerator.Defaults.StringKey34) 
+										else if (parts[index*2]== LicenseKeyGenerator.Defaults.CommentKey) 
 										{
 											Comment= parts[index*2+1];
 										} 
-										else if (parts[index*2]== LicenseKeyGenerator.Defaults.StringKey37) 
+										else if (parts[index*2]== LicenseKeyGenerator.Defaults.LabelKey) 
 										{
 											Label = parts[index*2+1];
 										}
-										else if (parts[index*2]== LicenseKeyGenerator.Defaults.StringKey38) 
+										else if (parts[index*2]== LicenseKeyGenerator.Defaults.CodeKey) 
 										{
 											Code= parts[index*2+1];
 										}
@@ -142,29 +142,29 @@ namespace Licensing
 								// Cleared first because AppendKey uses an empty buffer to mean
 								// "first key, no leading separator".
 								tag="";
-								AppendKey(LicenseKeyGenerator.Defaults.StringKey27);
+								AppendKey(LicenseKeyGenerator.Defaults.FailureCountKey);
 								AppendValue(FailureCount);
-								AppendKey(LicenseKeyGenerator.Defaults.StringKey28);
+								AppendKey(LicenseKeyGenerator.Defaults.MaxDevicesKey);
 								AppendValue(MaxDevices);
-								AppendKey(LicenseKeyGenerator.Defaults.StringKey29);
+								AppendKey(LicenseKeyGenerator.Defaults.MaxSessionsKey);
 								AppendValue(MaxSessions);
-								AppendKey(LicenseKeyGenerator.Defaults.StringKey30);
+								AppendKey(LicenseKeyGenerator.Defaults.EditionLevelKey);
 								AppendValue(EditionLevel);
-								AppendKey(LicenseKeyGenerator.Defaults.StringKey31);
+								AppendKey(LicenseKeyGenerator.Defaults.SerialKey);
 								AppendValue(Serial);
-								AppendKey(LicenseKeyGenerator.Defaults.StringKey32);
+								AppendKey(LicenseKeyGenerator.Defaults.CreatedDateKey);
 								AppendValue(CreatedDate);
-								AppendKey(LicenseKeyGenerator.Defaults.StringKey33);
+								AppendKey(LicenseKeyGenerator.Defaults.CheckedDateKey);
 								AppendValue(CheckedDate);
-								AppendKey(LicenseKeyGenerator.Defaults.StringKey35);
+								AppendKey(LicenseKeyGenerator.Defaults.BaseDateKey);
 								AppendValue(BaseDate);
-								AppendKey(LicenseKeyGenerator.Defaults.StringKey36);
+								AppendKey(LicenseKeyGenerator.Defaults.IsTrialKey);
 								AppendValue(IsTrial);
-								AppendKey(LicenseKeyGenerator.Defaults.StringKey34);
+								AppendKey(LicenseKeyGenerator.Defaults.CommentKey);
 								AppendValue(Comment);
-								AppendKey(LicenseKeyGenerator.Defaults.StringKey37);
+								AppendKey(LicenseKeyGenerator.Defaults.LabelKey);
 								AppendValue(Label);
-								AppendKey(LicenseKeyGenerator.Defaults.StringKey38);
+								AppendKey(LicenseKeyGenerator.Defaults.CodeKey);
 								AppendValue(Code);
                                 // The result has the form key, separator, value, repeated, with no
                                 // leading or trailing separator.
@@ -314,7 +314,7 @@ namespace Licensing
 								UseSsl=true;
 								StatusText=Hashing.CryptoHelper.GetString(4232);
 								RenewalWindowDays = 28;
-								DefaultProductName = LicenseKeyGenerator.Defaults.StringKey14;
+								DefaultProductName = LicenseKeyGenerator.Defaults.DefaultProductName;
 								MaxRetries = 5;
 								TrialDays = 31;
 								// Local time, one day after construction.

@@ -649,13 +649,13 @@ namespace Licensing
 
 		internal class Defaults
 		{
-			internal static string StringKey01;
+			internal static string RegistryPath;
 
 			internal static string StringKey02;
 
-			internal static string StringKey03;
+			internal static string FallbackRegistryPath;
 
-			internal static string StringKey04;
+			internal static string DataFolder;
 
 			internal static string StringKey05;
 
@@ -675,7 +675,7 @@ namespace Licensing
 
 			internal static string StringKey13;
 
-			internal static string StringKey14;
+			internal static string DefaultProductName;
 
 			internal static string StringKey15;
 
@@ -701,29 +701,29 @@ namespace Licensing
 
 			internal static string StringKey26;
 
-			internal static string StringKey27;
+			internal static string FailureCountKey;
 
-			internal static string StringKey28;
+			internal static string MaxDevicesKey;
 
-			internal static string StringKey29;
+			internal static string MaxSessionsKey;
 
-			internal static string StringKey30;
+			internal static string EditionLevelKey;
 
-			internal static string StringKey31;
+			internal static string SerialKey;
 
-			internal static string StringKey32;
+			internal static string CreatedDateKey;
 
-			internal static string StringKey33;
+			internal static string CheckedDateKey;
 
-			internal static string StringKey34;
+			internal static string CommentKey;
 
-			internal static string StringKey35;
+			internal static string BaseDateKey;
 
-			internal static string StringKey36;
+			internal static string IsTrialKey;
 
-			internal static string StringKey37;
+			internal static string LabelKey;
 
-			internal static string StringKey38;
+			internal static string CodeKey;
 
 			internal static string StringKey39;
 
@@ -739,10 +739,10 @@ namespace Licensing
 				// EnsureLoaded must run before any GetString call, so it comes first in the static
 				// constructor.
 				Bootstrap.Startup.EnsureLoaded();
-				StringKey01 = Hashing.CryptoHelper.GetString(3124);
+				RegistryPath = Hashing.CryptoHelper.GetString(3124);
 				StringKey02 = Hashing.CryptoHelper.GetString(3170);
-				StringKey03 = Hashing.CryptoHelper.GetString(3186);
-				StringKey04 = Hashing.CryptoHelper.GetString(3236);
+				FallbackRegistryPath = Hashing.CryptoHelper.GetString(3186);
+				DataFolder = Hashing.CryptoHelper.GetString(3236);
 				StringKey05 = Hashing.CryptoHelper.GetString(3276);
 				StringKey06 = Hashing.CryptoHelper.GetString(3314);
 				StringKey07 = Hashing.CryptoHelper.GetString(3346);
@@ -752,7 +752,7 @@ namespace Licensing
 				StringKey11 = Hashing.CryptoHelper.GetString(3506);
 				StringKey12 = Hashing.CryptoHelper.GetString(3544);
 				StringKey13 = Hashing.CryptoHelper.GetString(3590);
-				StringKey14 = Hashing.CryptoHelper.GetString(3624);
+				DefaultProductName = Hashing.CryptoHelper.GetString(3624);
 				StringKey15 = Hashing.CryptoHelper.GetString(3686);
 				StringKey16 = Hashing.CryptoHelper.GetString(3718);
 				StringKey17 = Hashing.CryptoHelper.GetString(3744);
@@ -765,18 +765,18 @@ namespace Licensing
 				StringKey24 = Hashing.CryptoHelper.GetString(3984);
 				StringKey25 = Hashing.CryptoHelper.GetString(4018);
 				StringKey26 = Hashing.CryptoHelper.GetString(4054);
-				StringKey27 = Hashing.CryptoHelper.GetString(4082);
-				StringKey28 = Hashing.CryptoHelper.GetString(4088);
-				StringKey29 = Hashing.CryptoHelper.GetString(4094);
-				StringKey30 = Hashing.CryptoHelper.GetString(4100);
-				StringKey31 = Hashing.CryptoHelper.GetString(4106);
-				StringKey32 = Hashing.CryptoHelper.GetString(4112);
-				StringKey33 = Hashing.CryptoHelper.GetString(4118);
-				StringKey34 = Hashing.CryptoHelper.GetString(4124);
-				StringKey35 = Hashing.CryptoHelper.GetString(4130);
-				StringKey36 = Hashing.CryptoHelper.GetString(4136);
-				StringKey37 = Hashing.CryptoHelper.GetString(4142);
-				StringKey38 = Hashing.CryptoHelper.GetString(4148);
+				FailureCountKey = Hashing.CryptoHelper.GetString(4082);
+				MaxDevicesKey = Hashing.CryptoHelper.GetString(4088);
+				MaxSessionsKey = Hashing.CryptoHelper.GetString(4094);
+				EditionLevelKey = Hashing.CryptoHelper.GetString(4100);
+				SerialKey = Hashing.CryptoHelper.GetString(4106);
+				CreatedDateKey = Hashing.CryptoHelper.GetString(4112);
+				CheckedDateKey = Hashing.CryptoHelper.GetString(4118);
+				CommentKey = Hashing.CryptoHelper.GetString(4124);
+				BaseDateKey = Hashing.CryptoHelper.GetString(4130);
+				IsTrialKey = Hashing.CryptoHelper.GetString(4136);
+				LabelKey = Hashing.CryptoHelper.GetString(4142);
+				CodeKey = Hashing.CryptoHelper.GetString(4148);
 				StringKey39 = Hashing.CryptoHelper.GetString(4154);
 				StringKey40 = Hashing.CryptoHelper.GetString(4162);
 			}

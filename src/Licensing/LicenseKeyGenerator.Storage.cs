@@ -9,15 +9,15 @@ namespace Licensing
 	internal partial class LicenseKeyGenerator : LicenseProvider
 	{
 		/// <summary>
-		/// When registryPath is null, the StringKey03 path is read only if no key exists under
-		/// StringKey01. Any failure leaves data as it was.
+		/// When registryPath is null, FallbackRegistryPath is read only if no key exists under
+		/// RegistryPath. Any failure leaves data as it was.
 		/// </summary>
 		internal static void LoadFromRegistry(ref LicenseData data, string registryPath, string keyName)
 		{
 			try
 			{
-				string mainPath = Defaults.StringKey01;
-				string fallbackPath = Defaults.StringKey03;
+				string mainPath = Defaults.RegistryPath;
+				string fallbackPath = Defaults.FallbackRegistryPath;
 				string subKey = keyName + CryptoHelper.GetString(412);
 				RegistryKey root = Registry.CurrentUser;
 				RegistryKey key = null;
@@ -99,7 +99,7 @@ namespace Licensing
 		{
 			try
 			{
-				string directory = Defaults.StringKey04;
+				string directory = Defaults.DataFolder;
 				if (folder != null)
 				{
 					directory = folder;
@@ -137,7 +137,7 @@ namespace Licensing
 			{
 				try
 				{
-					string registryPath = Defaults.StringKey01;
+					string registryPath = Defaults.RegistryPath;
 					string subKey = ActiveLicenseKey + CryptoHelper.GetString(412);
 					RegistryKey root = Registry.CurrentUser;
 					RegistryKey key = root.OpenSubKey(registryPath + subKey, false);
@@ -163,7 +163,7 @@ namespace Licensing
 			}
 			try
 			{
-				string registryPath = Defaults.StringKey01;
+				string registryPath = Defaults.RegistryPath;
 				string subKey = name + CryptoHelper.GetString(412);
 				RegistryKey root = Registry.CurrentUser;
 				RegistryKey key = root.OpenSubKey(registryPath + subKey, false);
@@ -196,9 +196,9 @@ namespace Licensing
 			}
 			try
 			{
-				// FileMode.Create truncates any existing file. The path always uses StringKey04,
+				// FileMode.Create truncates any existing file. The path always uses DataFolder,
 				// even when a load used another folder.
-				FileStream stream = new FileStream(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + Defaults.StringKey04 + name, FileMode.Create, FileAccess.ReadWrite);
+				FileStream stream = new FileStream(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + Defaults.DataFolder + name, FileMode.Create, FileAccess.ReadWrite);
 				byte[] bytes = Encoding.Unicode.GetBytes(data.SerializeEncrypted(LicenseKey, InitVector));
 				stream.Write(bytes, 0, bytes.Length);
 				stream.Close();

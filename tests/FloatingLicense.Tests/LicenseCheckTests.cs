@@ -17,7 +17,7 @@ namespace FloatingLicense.Tests
         [Fact]
         public void CheckRefusesWithoutLicenceFileAndStoresRecord()
         {
-            string path = LicenseKeyGenerator.Defaults.StringKey01 + LicenseKeyGenerator.LastLicenseKey + Hashing.CryptoHelper.GetString(412);
+            string path = LicenseKeyGenerator.Defaults.RegistryPath + LicenseKeyGenerator.LastLicenseKey + Hashing.CryptoHelper.GetString(412);
             Registry.CurrentUser.DeleteSubKeyTree(path, false);
             Assert.Throws<LicenseException>(() => LicenseManager.Validate(typeof(Protected)));
             Assert.Throws<LicenseException>(() => LicenseManager.Validate(typeof(Protected)));

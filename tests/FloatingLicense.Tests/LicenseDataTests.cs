@@ -36,7 +36,7 @@ namespace FloatingLicense.Tests
         [Fact]
         public void FieldsAreReadByKey()
         {
-            string text = LicenseKeyGenerator.Defaults.StringKey32 + "|20200102|" + LicenseKeyGenerator.Defaults.StringKey27 + "|3|" + LicenseKeyGenerator.Defaults.StringKey36 + "|" + Hashing.CryptoHelper.GetString(4190);
+            string text = LicenseKeyGenerator.Defaults.CreatedDateKey + "|20200102|" + LicenseKeyGenerator.Defaults.FailureCountKey + "|3|" + LicenseKeyGenerator.Defaults.IsTrialKey + "|" + Hashing.CryptoHelper.GetString(4190);
             LicenseKeyGenerator.LicenseData data = new LicenseKeyGenerator.LicenseData();
             Assert.True(data.TryLoadEncrypted(Encrypt(text), LicenseKeyGenerator.LicenseKey, LicenseKeyGenerator.InitVector));
             Assert.Equal(new DateTime(2020, 1, 2), data.CreatedDate);
@@ -48,7 +48,7 @@ namespace FloatingLicense.Tests
         public void BadValuesAreRefused()
         {
             LicenseKeyGenerator.LicenseData data = new LicenseKeyGenerator.LicenseData();
-            Assert.False(data.TryLoadEncrypted(Encrypt(LicenseKeyGenerator.Defaults.StringKey27 + "|x"), LicenseKeyGenerator.LicenseKey, LicenseKeyGenerator.InitVector));
+            Assert.False(data.TryLoadEncrypted(Encrypt(LicenseKeyGenerator.Defaults.FailureCountKey + "|x"), LicenseKeyGenerator.LicenseKey, LicenseKeyGenerator.InitVector));
             Assert.Throws<FormatException>(() => data.ParseInt("x"));
             Assert.Throws<ArgumentOutOfRangeException>(() => data.ParseDate("2020"));
             Assert.Throws<ArgumentOutOfRangeException>(() => data.ParseDate("20201301"));
@@ -64,10 +64,10 @@ namespace FloatingLicense.Tests
             LicenseKeyGenerator.LicenseData first = new LicenseKeyGenerator.LicenseData();
             first.Serial = 5;
             LicenseKeyGenerator.LicenseData loaded = first;
-            key.SetValue(Hashing.CryptoHelper.GetString(472), Encrypt(LicenseKeyGenerator.Defaults.StringKey31 + "|5"));
+            key.SetValue(Hashing.CryptoHelper.GetString(472), Encrypt(LicenseKeyGenerator.Defaults.SerialKey + "|5"));
             LicenseKeyGenerator.LoadFromRegistry(ref loaded, root, "");
             Assert.Same(first, loaded);
-            key.SetValue(Hashing.CryptoHelper.GetString(472), Encrypt(LicenseKeyGenerator.Defaults.StringKey31 + "|7"));
+            key.SetValue(Hashing.CryptoHelper.GetString(472), Encrypt(LicenseKeyGenerator.Defaults.SerialKey + "|7"));
             LicenseKeyGenerator.LoadFromRegistry(ref loaded, root, "");
             Assert.Equal(7UL, loaded.Serial);
         }
