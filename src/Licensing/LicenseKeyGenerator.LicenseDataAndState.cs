@@ -141,7 +141,7 @@ namespace Licensing
 							{
 								// Cleared first because AppendKey uses an empty buffer to mean
 								// "first key, no leading separator".
-								tag="";
+								buffer="";
 								AppendKey(LicenseKeyGenerator.Defaults.FailureCountKey);
 								AppendValue(FailureCount);
 								AppendKey(LicenseKeyGenerator.Defaults.MaxDevicesKey);
@@ -168,7 +168,7 @@ namespace Licensing
 								AppendValue(Code);
                                 // The result has the form key, separator, value, repeated, with no
                                 // leading or trailing separator.
-                                Byte[] plainBytes= System.Text.Encoding.Unicode.GetBytes(tag);
+                                Byte[] plainBytes= System.Text.Encoding.Unicode.GetBytes(buffer);
 								SymmetricAlgorithm algorithm= Hashing.CryptoHelper.CreateSymmetricAlgorithm();
 								algorithm.Mode=CipherMode.CBC;
 								ICryptoTransform encryptor=algorithm.CreateEncryptor(key,iv);
@@ -179,33 +179,33 @@ namespace Licensing
 								Byte[] cipherBytes=output.ToArray();
 								output.Close();
 								cryptoStream.Close();
-								tag=Convert.ToBase64String(cipherBytes);
+								buffer=Convert.ToBase64String(cipherBytes);
 
-								return tag;
+								return buffer;
 							}
 
 							internal  void AppendKey (String name)
 							{
 								// A separator goes before every key except the first, so the text
 								// never starts with one.
-								if (tag.Length>0) {tag +=Hashing.CryptoHelper.GetString(4168);}
-								tag +=name;
+								if (buffer.Length>0) {buffer +=Hashing.CryptoHelper.GetString(4168);}
+								buffer +=name;
 							}
 
 							internal  void AppendValue (Object value)
 							{
 								// Always prefixed, since a value always follows its key.
-								tag +=Hashing.CryptoHelper.GetString(4168);
+								buffer +=Hashing.CryptoHelper.GetString(4168);
 								// A null value matches no type test and reaches the throw, so
 								// Comment, Label and Code must not be null when serializing.
-								if (value is Int32) {tag += ((Int32)value).ToString();}
-								else if (value is DateTime) {tag = tag + (((DateTime)value).Year).ToString(Hashing.CryptoHelper.GetString(4174)) + (((DateTime)value).Month).ToString(Hashing.CryptoHelper.GetString(4182)) + (((DateTime)value).Day).ToString(Hashing.CryptoHelper.GetString(4182));}
-								else if (value is UInt64) {tag += ((UInt64)value).ToString();}
-								else if (value is String) {tag += value.ToString();}
+								if (value is Int32) {buffer += ((Int32)value).ToString();}
+								else if (value is DateTime) {buffer = buffer + (((DateTime)value).Year).ToString(Hashing.CryptoHelper.GetString(4174)) + (((DateTime)value).Month).ToString(Hashing.CryptoHelper.GetString(4182)) + (((DateTime)value).Day).ToString(Hashing.CryptoHelper.GetString(4182));}
+								else if (value is UInt64) {buffer += ((UInt64)value).ToString();}
+								else if (value is String) {buffer += value.ToString();}
 								else if (value is Boolean) 
 								{
-									if (((Boolean)value)==true) {tag +=Hashing.CryptoHelper.GetString(472);} 
-									else {tag +=Hashing.CryptoHelper.GetString(4190);}
+									if (((Boolean)value)==true) {buffer +=Hashing.CryptoHelper.GetString(472);} 
+									else {buffer +=Hashing.CryptoHelper.GetString(4190);}
 								}
 								else throw new Exception(Hashing.CryptoHelper.GetString(4196));
 							}

@@ -811,7 +811,7 @@ namespace Licensing
 
 			internal string Code = "";
 
-			private string tag = "";
+			private string buffer = "";
 
 			public LicenseData()
 			{
